@@ -90,6 +90,14 @@ namespace ISTDInstaller
          UninstallRegSZEntry(savedState, "srl::2", Registry.ClassesRoot);
          UninstallRegSZEntry(savedState, "srl::1", Registry.ClassesRoot);
          UninstallRegSZEntry(savedState, "srl::0", Registry.ClassesRoot);
+
+         UninstallRegSZEntry(savedState, "tdp::4", Registry.ClassesRoot);
+         UninstallRegSZEntry(savedState, "tdp::3", Registry.ClassesRoot);
+         UninstallRegSZEntry(savedState, "tdp::2", Registry.ClassesRoot);
+         UninstallRegSZEntry(savedState, "tdp::1", Registry.ClassesRoot);
+         UninstallRegSZEntry(savedState, "tdp::0", Registry.ClassesRoot);
+
+         UninstallRegSZEntry(savedState, "env::IS_TWL_DEBUGGER_DIR", Registry.LocalMachine);
          
          // レジストリエントリを削除
          UninstallRegKey(savedState, "tlf::4", Registry.ClassesRoot);
@@ -109,6 +117,12 @@ namespace ISTDInstaller
          UninstallRegKey(savedState, "srl::2", Registry.ClassesRoot);
          UninstallRegKey(savedState, "srl::1", Registry.ClassesRoot);
          UninstallRegKey(savedState, "srl::0", Registry.ClassesRoot);
+
+         UninstallRegKey(savedState, "tdp::4", Registry.ClassesRoot);
+         UninstallRegKey(savedState, "tdp::3", Registry.ClassesRoot);
+         UninstallRegKey(savedState, "tdp::2", Registry.ClassesRoot);
+         UninstallRegKey(savedState, "tdp::1", Registry.ClassesRoot);
+         UninstallRegKey(savedState, "tdp::0", Registry.ClassesRoot);
       }
 
       private void SaveState_RegSZEntry(IDictionary savedState, string strOrders, string strSubKey, string strValueName, string strValue, string strOldValue) {
