@@ -26,11 +26,7 @@ namespace InstallerTests
 
         private static Hashtable Install(string strDir)
         {
-            DeviceDriverInstaller.DeviceDriverInstaller installer = Machine.WithContext(new DeviceDriverInstaller.DeviceDriverInstaller(), "dir", strDir);
-            Hashtable state = new Hashtable();
-            installer.Install(state);
-            installer.Commit(state);
-            return state;
+            return Machine.Install(new DeviceDriverInstaller.DeviceDriverInstaller(), "dir", strDir);
         }
 
         private static void Uninstall(Hashtable state)

@@ -13,11 +13,7 @@ namespace InstallerTests
 
         private static Hashtable Install(params string[] strParameters)
         {
-            ISTDInstaller.ISTDInstaller installer = Machine.WithContext(new ISTDInstaller.ISTDInstaller(), strParameters);
-            Hashtable state = new Hashtable();
-            installer.Install(state);
-            installer.Commit(state);
-            return state;
+            return Machine.Install(new ISTDInstaller.ISTDInstaller(), strParameters);
         }
 
         private static object GetValue(RegistryKey regkeyRoot, string strSubKey, string strValueName)

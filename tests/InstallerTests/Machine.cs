@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Configuration.Install;
 using Microsoft.Win32;
 using Xunit;
@@ -36,6 +37,16 @@ namespace InstallerTests
                 installer.Context.Parameters[strParameters[i]] = strParameters[i + 1];
             }
             return installer;
+        }
+
+        // Install, then Commit, with one state as the host does; the state is kept for Uninstall
+        public static Hashtable Install(Installer installer, params string[] strParameters)
+        {
+            WithContext(installer, strParameters);
+            Hashtable state = new Hashtable();
+            installer.Install(state);
+            installer.Commit(state);
+            return state;
         }
     }
 }
