@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
+using Microsoft.Win32;
 using Xunit;
 
 namespace InstallerTests
@@ -37,12 +38,21 @@ namespace InstallerTests
         [Fact]
         public void InstallAppendsTheFolderToDevicePathOnce()
         {
-            DRAVATIA.RegUtil.SetSZValue(strKeyName, "DevicePath", @"%SystemRoot%\inf");
+            // DevicePath is REG_EXPAND_SZ on Windows: it keeps its variables and its type
+            Environment.SetEnvironmentVariable("SystemRoot", @"C:\Windows");
+            using (RegistryKey regkey = Registry.LocalMachine.OpenSubKey(Machine.strCurrentVersion, true))
+            {
+                regkey.SetValue("DevicePath", @"%SystemRoot%\inf", RegistryValueKind.ExpandString);
+            }
 
             Hashtable state = Install(strDir);
             Install(strDir);
 
-            Assert.Equal(@"%SystemRoot%\inf;" + strDir + ";", DRAVATIA.RegUtil.GetSZValue(strKeyName, "DevicePath"));
+            using (RegistryKey regkey = Registry.LocalMachine.OpenSubKey(Machine.strCurrentVersion))
+            {
+                Assert.Equal(@"%SystemRoot%\inf;" + strDir + ";", regkey.GetValue("DevicePath", null, RegistryValueOptions.DoNotExpandEnvironmentNames));
+                Assert.Equal(RegistryValueKind.ExpandString, regkey.GetValueKind("DevicePath"));
+            }
             Assert.Equal(";" + strDir, state["RegEntry::DevicePath"]);
         }
 
